@@ -4,175 +4,175 @@ using System.Security;
 
 internal unsafe partial class Module1
 {
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glLoadIdentity();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glMatrixMode(uint mode);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GLU", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void gluLookAt(double eyeX, double eyeY, double eyeZ, double centerX, double centerY, double centerZ, double upX, double upY, double upZ);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glRasterPos3f(float x, float y, float z);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void exit(int status);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutBitmapCharacter(void* font, int character);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glCallList(uint list);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glColor3f(float red, float green, float blue);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutInitWindowSize(int width, int height);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glGenTextures(int n, uint* textures);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutMainLoop();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glEnable(uint cap);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glVertexPointer(int size, uint type, int stride, void* pointer);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GLU", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void gluOrtho2D(double left, double right, double bottom, double top);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint glGenLists(int range);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glViewport(int x, int y, int width, int height);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glNewList(uint list, uint mode);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glEndList();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glVertex3f(float x, float y, float z);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glPushMatrix();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int rand();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutInitDisplayMode(uint mode);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glPopMatrix();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glTexParameteri(uint target, uint pname, int param);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutSetCursor(int cursor);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int glutGet(uint state);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutIgnoreKeyRepeat(int ignore);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glDrawArrays(uint mode, int first, int count);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutWarpPointer(int x, int y);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glBegin(uint mode);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutSwapBuffers();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glDisable(uint cap);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int glutGetModifiers();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glTexImage2D(uint target, int level, int internalFormat, int width, int height, int border, uint format, uint type, void* pixels);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glBindTexture(uint target, uint texture);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GLU", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void gluPerspective(double fovy, double aspect, double zNear, double zFar);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glEnd();
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("glut", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glutWireSphere(double radius, int slices, int stacks);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glColor3ub(byte red, byte green, byte blue);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glTexCoord2f(float s, float t);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glClearColor(float red, float green, float blue, float alpha);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glClear(uint mask);
 
-	[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("GL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void glEnableClientState(uint array);
 
