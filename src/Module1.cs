@@ -379,7 +379,7 @@ internal unsafe partial class Module1
 
 	/// <summary>
 	/// Stores the size for other code and rebuilds the projection: 60° vertical field of view, near
-	/// 0.1, far 200. A zero height gives an infinite or NaN aspect.
+	/// 0.1, far 200. A zero height is taken as 1 for the aspect.
 	/// </summary>
 	internal static void Reshape(int w, int h)
 	{
@@ -390,6 +390,10 @@ internal unsafe partial class Module1
 		// assume that mode.
 		Module1.glMatrixMode(5889u);
 		Module1.glLoadIdentity();
+		if (h == 0)
+		{
+			h = 1;
+		}
 		float f = (float)h;
 		float f1 = (float)w;
 		Module1.gluPerspective(60, (double)f1 / (double)f, 0.1, 200);
