@@ -206,7 +206,7 @@ internal unsafe partial class Module1
 
 		// The strafe vector is the yaw direction turned a quarter turn (π/2) clockwise in the
 		// ground plane; e.g. yaw 0 faces +X, so right is (0,-1), i.e. -Z.
-		double strafeAngle = (double)yaw - 1.5707963267948966;
+		double strafeAngle = yaw - Math.PI / 2;
 		_This->right[0] = (float)Math.Cos(strafeAngle);
 		// right[1] holds the Z component, not Y; CameraStrafe adds it to pos[2], so strafing never
 		// changes height.
