@@ -394,9 +394,7 @@ internal unsafe partial class Module1
 		{
 			h = 1;
 		}
-		float f = (float)h;
-		float f1 = (float)w;
-		Module1.gluPerspective(60, (double)f1 / (double)f, 0.1, 200);
+		Module1.gluPerspective(60, (double)w / h, 0.1, 200);
 		Module1.glMatrixMode(5888u);
 	}
 
