@@ -469,17 +469,17 @@ internal unsafe partial class Module1
 	internal static void RenderBitmapString(float x, float y, float z, void* font, sbyte* @string)
 	{
 		Module1.glRasterPos3f(x, y, z);
-		sbyte num = *@string;
-		sbyte* num2 = @string;
+		sbyte character = *@string;
+		sbyte* cursor = @string;
 		if (*@string != 0)
 		{
 			do
 			{
-				Module1.glutBitmapCharacter(font, (int)num);
-				num2++;
-				num = *num2;
+				Module1.glutBitmapCharacter(font, (int)character);
+				cursor++;
+				character = *cursor;
 			}
-			while (num != 0);
+			while (character != 0);
 		}
 	}
 }
