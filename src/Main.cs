@@ -122,7 +122,7 @@ internal unsafe partial class Module1
 		// 700 is GLUT_ELAPSED_TIME, in milliseconds, so held buttons walk at a pace that does not
 		// follow the frame rate.
 		int now = Module1.glutGet(700u);
-		float step = (float)(now - g_last_time) * 0.001f * WalkSpeed;
+		float step = (now - g_last_time) * 0.001f * WalkSpeed;
 		g_last_time = now;
 		if (g_mouse_left_down)
 		{
@@ -215,9 +215,9 @@ internal unsafe partial class Module1
 		{
 			return;
 		}
-		Module1.CameraRotateYaw(g_camera, (float)(x - cx) * LookSpeed);
+		Module1.CameraRotateYaw(g_camera, (x - cx) * LookSpeed);
 		// Window y grows downwards, so moving up looks up.
-		Module1.CameraRotateRoll(g_camera, (float)(cy - y) * LookSpeed);
+		Module1.CameraRotateRoll(g_camera, (cy - y) * LookSpeed);
 		Module1.glutWarpPointer(cx, cy);
 	}
 }
